@@ -1,0 +1,9 @@
+namespace BlazorAppCrud.Components.Crud
+{
+    public class CrudSelectOption
+    {
+        public int Id { get; set; }
+
+        public string Texto { get; set; } = "";
+    }
+}
