@@ -76,11 +76,11 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
         builder.AddContent(8, Titulo);
         builder.CloseElement();
 
-        builder.OpenElement(10, "CrudToolbar");
-        builder.AddAttribute(11, "OnNuevo", "Nuevo");
-        builder.AddAttribute(12, "OnRefrescar", "Cargar");
-        builder.AddAttribute(13, "OnLimpiarFiltros", "LimpiarFiltros");
-        builder.CloseElement();
+        builder.OpenComponent<CrudToolbar>(10);
+        builder.AddComponentParameter(11, "OnNuevo", EventCallback.Factory.Create(this, Nuevo));
+        builder.AddComponentParameter(12, "OnRefrescar", EventCallback.Factory.Create(this, Cargar));
+        builder.AddComponentParameter(13, "OnLimpiarFiltros", EventCallback.Factory.Create(this, LimpiarFiltros));
+        builder.CloseComponent();
 
         if (CantidadSeleccionados > 0)
         {
@@ -492,6 +492,8 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
                         builder.AddAttribute(202, "onchange",
                             EventCallback.Factory.Create<ChangeEventArgs>(this,
                                 e => GuardarEdicionCelda(item, prop, e.Value)));
+                        builder.AddAttribute(261, "onkeydown",
+                            EventCallback.Factory.Create<KeyboardEventArgs>(this, VerificarEscape));
 
                         builder.OpenElement(203, "option");
                         builder.AddAttribute(204, "value", "0");
@@ -519,6 +521,8 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
                         builder.AddAttribute(212, "onchange",
                             EventCallback.Factory.Create<ChangeEventArgs>(this,
                                 e => GuardarEdicionCelda(item, prop, e.Value)));
+                        builder.AddAttribute(262, "onkeydown",
+                            EventCallback.Factory.Create<KeyboardEventArgs>(this, VerificarEscape));
 
                         builder.OpenElement(213, "option");
                         builder.AddAttribute(214, "value", "true");
@@ -541,6 +545,8 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
                         builder.AddAttribute(224, "onchange",
                             EventCallback.Factory.Create<ChangeEventArgs>(this,
                                 e => GuardarEdicionCelda(item, prop, e.Value)));
+                        builder.AddAttribute(263, "onkeydown",
+                            EventCallback.Factory.Create<KeyboardEventArgs>(this, VerificarEscape));
                         builder.CloseElement();
                     }
                     else
@@ -551,6 +557,8 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
                         builder.AddAttribute(228, "onchange",
                             EventCallback.Factory.Create<ChangeEventArgs>(this,
                                 e => GuardarEdicionCelda(item, prop, e.Value)));
+                        builder.AddAttribute(264, "onkeydown",
+                            EventCallback.Factory.Create<KeyboardEventArgs>(this, VerificarEscape));
                         builder.CloseElement();
                     }
                 }
@@ -924,6 +932,13 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
             return "";
 
         return filtrosColumnas[nombrePropiedad];
+    }
+
+    private async Task LimpiarFiltros()
+    {
+        filtrosColumnas.Clear();
+        paginaActual = 1;
+        await GuardarConfiguracionGrilla();
     }
 
     private async Task CambiarFiltro(
