@@ -27,12 +27,13 @@ public class MainLayout : LayoutComponentBase
             builder.AddComponentParameter(4, "href", opcion.Ruta);
             builder.AddComponentParameter(5, "ChildContent", (RenderFragment)(b => b.AddContent(6, opcion.Texto)));
             builder.CloseComponent();
+            builder.AddMarkupContent(7, " ");
         }
         builder.CloseElement();
 
-        builder.OpenElement(7, "main");
-        builder.AddAttribute(8, "class", "container-fluid");
-        builder.AddContent(9, Body);
+        builder.OpenElement(8, "main");
+        builder.AddAttribute(9, "class", "container-fluid");
+        builder.AddContent(10, Body);
         builder.CloseElement();
     }
 }
