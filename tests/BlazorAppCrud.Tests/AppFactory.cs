@@ -1,5 +1,6 @@
 using BlazorAppCrud.Data;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
@@ -47,6 +48,13 @@ public abstract class PruebaBase : BunitContext, IClassFixture<AppFactory>
         db.SaveChanges();
     }
 
-    protected static Task Pulsar<T>(IRenderedComponent<T> cut, string texto) where T : Microsoft.AspNetCore.Components.IComponent =>
+    protected IRenderedComponent<T> Abrir<T>(int filas) where T : IComponent
+    {
+        var cut = Render<T>();
+        cut.WaitForAssertion(() => Assert.Equal(filas, cut.FindAll("tbody tr").Count));
+        return cut;
+    }
+
+    protected static Task Pulsar<T>(IRenderedComponent<T> cut, string texto) where T : IComponent =>
         cut.FindAll("button").First(b => b.TextContent.Trim() == texto).ClickAsync(new());
 }
