@@ -26,6 +26,9 @@ public class GenericCrudTests : PruebaBase
             .Select(th => th.TextContent.Replace("▲", "").Replace("▼", "").Trim())
             .ToList().IndexOf(columna);
 
+    private static IElement Encabezado<T>(IRenderedComponent<T> cut, string columna) where T : IComponent =>
+        cut.FindAll("thead tr:first-child th")[Indice(cut, columna)];
+
     private static IElement Filtro<T>(IRenderedComponent<T> cut, string columna) where T : IComponent =>
         cut.FindAll("thead tr:nth-child(2) th")[Indice(cut, columna)].FirstElementChild!;
 
@@ -124,15 +127,15 @@ public class GenericCrudTests : PruebaBase
         Sembrar(TareasDe("b", "a", "c"));
         var cut = Abrir<Tareas>(3);
 
-        await cut.FindAll("thead tr:first-child th")[Indice(cut, "Descripcion")].ClickAsync(new());
+        await Encabezado(cut, "Descripcion").ClickAsync(new());
         Assert.Equal(new[] { "a", "b", "c" }, Columna(cut, "Descripcion"));
-        Assert.Contains("▲", cut.FindAll("thead tr:first-child th")[Indice(cut, "Descripcion")].TextContent);
+        Assert.Contains("▲", Encabezado(cut, "Descripcion").TextContent);
 
-        await cut.FindAll("thead tr:first-child th")[Indice(cut, "Descripcion")].ClickAsync(new());
+        await Encabezado(cut, "Descripcion").ClickAsync(new());
         Assert.Equal(new[] { "c", "b", "a" }, Columna(cut, "Descripcion"));
-        Assert.Contains("▼", cut.FindAll("thead tr:first-child th")[Indice(cut, "Descripcion")].TextContent);
+        Assert.Contains("▼", Encabezado(cut, "Descripcion").TextContent);
 
-        await cut.FindAll("thead tr:first-child th")[Indice(cut, "Encargado")].ClickAsync(new());
+        await Encabezado(cut, "Encargado").ClickAsync(new());
         Assert.Equal(new[] { "c", "a", "b" }, Columna(cut, "Descripcion"));
     }
 
@@ -166,7 +169,7 @@ public class GenericCrudTests : PruebaBase
         await cut.Find("#col_Descripcion").ParentElement!.QuerySelector("select")!.ChangeAsync("260px");
 
         Assert.Equal(-1, Indice(cut, "Encargado"));
-        Assert.Contains("width:260px", cut.FindAll("thead tr:first-child th")[Indice(cut, "Descripcion")].GetAttribute("style"));
+        Assert.Contains("width:260px", Encabezado(cut, "Descripcion").GetAttribute("style"));
         Assert.Contains("width:260px", Celda(cut, 0, "Descripcion").GetAttribute("style"));
 
         await cut.Find("#col_Encargado").ChangeAsync(true);
@@ -191,7 +194,7 @@ public class GenericCrudTests : PruebaBase
         Assert.Equal("20", otra.Find("select.form-select").GetAttribute("value"));
         Assert.Equal(-1, Indice(otra, "Encargado"));
         Assert.Equal("A", Filtro(otra, "Descripcion").GetAttribute("value"));
-        Assert.Contains("▼", otra.FindAll("thead tr:first-child th")[Indice(otra, "Descripcion")].TextContent);
+        Assert.Contains("▼", Encabezado(otra, "Descripcion").TextContent);
         Assert.Contains("width:80px", Celda(otra, 0, "Id").GetAttribute("style"));
     }
 
