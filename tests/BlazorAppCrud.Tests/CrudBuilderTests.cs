@@ -32,5 +32,10 @@ public class CrudBuilderTests : PruebaBase
 
         await Pulsar(cut, "Crear archivo Razor");
         Assert.Equal("El archivo ya existe: Components/Pages/Cursos.razor", cut.Find(".alert-warning").TextContent);
+
+        await cut.Find("select").ChangeAsync("../../Fuera");
+        await Pulsar(cut, "Crear archivo Razor");
+        Assert.Equal("Seleccione una entidad.", cut.Find(".alert-warning").TextContent);
+        Assert.False(File.Exists(Path.Combine(App.Carpeta, "Fueras.razor")));
     }
 }

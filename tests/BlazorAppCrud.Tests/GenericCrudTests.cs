@@ -58,6 +58,11 @@ public class GenericCrudTests : PruebaBase
         await Pulsar(cut, "Guardar");
         using (var db = App.Db()) Assert.Equal("Geometría", db.Cursos.Single().Nombre);
 
+        await Pulsar(cut, "Editar");
+        cut.Find(".crud-form input").Change("Trigonometría");
+        await Pulsar(cut, "Cancelar");
+        Assert.Equal(new[] { "Geometría" }, Columna(cut, "Nombre"));
+
         await cut.Find("button.btn-primary").ClickAsync(new());
         await Pulsar(cut, "Cancelar");
         Assert.Empty(cut.FindAll(".crud-form"));
@@ -249,6 +254,12 @@ public class GenericCrudTests : PruebaBase
         var imagen = cut.Find(".crud-form img").GetAttribute("src")!;
         Assert.StartsWith("/uploads/imagenes/", imagen);
         Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine("wwwroot", imagen.TrimStart('/'))));
+
+        var subidos = Directory.GetFiles(Path.Combine("wwwroot", "uploads"), "*", SearchOption.AllDirectories).Length;
+        cut.FindComponents<InputFile>()[3].UploadFiles(InputFileContent.CreateFromText("<script></script>", "pagina.html"));
+        cut.FindComponents<InputFile>()[1].UploadFiles(InputFileContent.CreateFromBinary(new byte[10 * 1024 * 1024 + 1], "grande.png"));
+        Assert.Equal(imagen, cut.Find(".crud-form img").GetAttribute("src"));
+        Assert.Equal(subidos, Directory.GetFiles(Path.Combine("wwwroot", "uploads"), "*", SearchOption.AllDirectories).Length);
 
         await Pulsar(cut, "Guardar");
         Assert.Equal(imagen, cut.Find("tbody img").GetAttribute("src"));

@@ -81,6 +81,11 @@ public class PlantillaCrudTests : PruebaBase
         Assert.Equal("informe", File.ReadAllText(Path.Combine(App.Carpeta, "wwwroot", archivo.TrimStart('/'))));
         Assert.True(File.Exists(Path.Combine(App.Carpeta, "wwwroot", foto.TrimStart('/'))));
 
+        cut.FindComponents<InputFile>()[1].UploadFiles(InputFileContent.CreateFromText("<script></script>", "pagina.html"));
+        cut.FindComponents<InputFile>()[0].UploadFiles(InputFileContent.CreateFromBinary(new byte[10 * 1024 * 1024 + 1], "grande.jpg"));
+        Assert.Equal((foto, archivo), (cut.Find(".row img").GetAttribute("src"), cut.Find(".row a").GetAttribute("href")));
+        Assert.Equal(2, Directory.GetFiles(Path.Combine(App.Carpeta, "wwwroot", "uploads"), "*", SearchOption.AllDirectories).Length);
+
         await cut.FindAll(".row input:not([type=file])")[0].ChangeAsync("Con adjuntos");
         await Pulsar(cut, "Guardar");
         var fila = cut.FindAll("tbody tr")[0];

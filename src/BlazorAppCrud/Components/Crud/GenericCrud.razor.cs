@@ -1275,7 +1275,9 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
 
     private void Editar(TEntity item)
     {
-        modelo = item;
+        modelo = new TEntity();
+        foreach (var prop in Propiedades.Where(p => p.CanWrite))
+            prop.SetValue(modelo, prop.GetValue(item));
         editando = true;
         mostrarFormulario = true;
     }
@@ -1511,7 +1513,7 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
     {
         var archivo = e.File;
 
-        if (archivo == null)
+        if (archivo == null || !ArchivosPermitidos.Admite(archivo, EsCampoImagen(prop)))
             return;
 
         var extension =

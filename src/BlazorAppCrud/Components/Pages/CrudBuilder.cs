@@ -161,7 +161,7 @@ public class CrudBuilder : ComponentBase
         mensaje = "";
         claseMensaje = "alert-info";
 
-        if (string.IsNullOrWhiteSpace(entidadSeleccionada))
+        if (!EntidadesDisponibles.Any(t => t.Name == entidadSeleccionada))
         {
             codigoGenerado = "";
             mensaje = "Seleccione una entidad.";

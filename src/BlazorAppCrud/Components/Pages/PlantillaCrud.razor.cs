@@ -1,4 +1,5 @@
 using System.Globalization;
+using BlazorAppCrud.Components.Crud;
 using BlazorAppCrud.Data;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -453,16 +454,19 @@ public class PlantillaCrud : ComponentBase
     //CARGAR ARCHIVOS
     private async Task SubirFoto(InputFileChangeEventArgs e)
     {
-        formulario.Foto = await GuardarArchivo(e.File, "fotos");
+        formulario.Foto = await GuardarArchivo(e.File, "fotos") ?? formulario.Foto;
     }
 
     private async Task SubirArchivo(InputFileChangeEventArgs e)
     {
-        formulario.Archivo = await GuardarArchivo(e.File, "archivos");
+        formulario.Archivo = await GuardarArchivo(e.File, "archivos") ?? formulario.Archivo;
     }
 
-    private async Task<string> GuardarArchivo(IBrowserFile archivo, string carpeta)
+    private async Task<string?> GuardarArchivo(IBrowserFile archivo, string carpeta)
     {
+        if (!ArchivosPermitidos.Admite(archivo, carpeta == "fotos"))
+            return null;
+
         var extension = Path.GetExtension(archivo.Name);
         var nombreArchivo = $"{Guid.NewGuid()}{extension}";
 
