@@ -6,7 +6,7 @@ namespace BlazorAppCrud.Components.Crud;
 // que el navegador no ejecuta (ni .html ni .svg), y hasta 10 MB, antes de escribir nada.
 public static class ArchivosPermitidos
 {
-    private const long TamanoMaximo = 10 * 1024 * 1024; // 10 MB
+    public const long TamanoMaximo = 10 * 1024 * 1024; // 10 MB
 
     private static readonly string[] Imagenes =
         { ".jpg", ".jpeg", ".png", ".gif", ".webp", ".bmp", ".ico" };

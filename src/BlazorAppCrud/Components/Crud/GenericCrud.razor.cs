@@ -1546,7 +1546,7 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
 
         await archivo
             .OpenReadStream(
-                maxAllowedSize: 10 * 1024 * 1024)
+                maxAllowedSize: ArchivosPermitidos.TamanoMaximo)
             .CopyToAsync(stream);
 
         var rutaWeb =

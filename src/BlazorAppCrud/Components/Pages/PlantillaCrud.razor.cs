@@ -477,7 +477,7 @@ public class PlantillaCrud : ComponentBase
         var ruta = Path.Combine(rutaDirectorio, nombreArchivo);
 
         await using var stream = new FileStream(ruta, FileMode.Create);
-        await archivo.OpenReadStream(10 * 1024 * 1024).CopyToAsync(stream); // 10 MB
+        await archivo.OpenReadStream(ArchivosPermitidos.TamanoMaximo).CopyToAsync(stream); // 10 MB
 
         return $"/uploads/{carpeta}/{nombreArchivo}";
     }
