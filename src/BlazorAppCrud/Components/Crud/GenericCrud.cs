@@ -616,12 +616,12 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
         builder.AddMarkupContent(251, "Página ");
         builder.AddContent(252, paginaActual);
         builder.AddContent(253, " de ");
-        builder.AddContent(254, totalPaginas);
+        builder.AddContent(254, TotalPaginas);
         builder.CloseElement();
 
         builder.OpenElement(256, "button");
         builder.AddAttribute(257, "class", "btn btn-outline-primary");
-        builder.AddAttribute(258, "disabled", paginaActual == totalPaginas);
+        builder.AddAttribute(258, "disabled", paginaActual == TotalPaginas);
         builder.AddAttribute(259, "onclick",
             EventCallback.Factory.Create<MouseEventArgs>(this, PaginaSiguiente));
         builder.AddMarkupContent(260, "Siguiente");
@@ -1123,7 +1123,7 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
             return consulta;
         }
     }
-    private int totalPaginas =>
+    private int TotalPaginas =>
     Math.Max(
     1,
     (int)Math.Ceiling(
@@ -1565,7 +1565,7 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
 
     private void PaginaSiguiente()
     {
-        if (paginaActual < totalPaginas)
+        if (paginaActual < TotalPaginas)
             paginaActual++;
     }
 
