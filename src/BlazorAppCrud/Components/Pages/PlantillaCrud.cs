@@ -60,8 +60,8 @@ public class PlantillaCrud : ComponentBase
         builder.AddMarkupContent(11, "<label>Descripción</label>\n                ");
         builder.OpenElement(12, "input");
         builder.AddAttribute(13, "class", "form-control");
-        builder.AddAttribute(14, "value", BindConverter.FormatValue(formulario.Descripcion, (CultureInfo?)null));
-        builder.AddAttribute(15, "onchange", EventCallback.Factory.CreateBinder(this, valor => formulario.Descripcion = valor, formulario.Descripcion, (CultureInfo?)null));
+        builder.AddAttribute(14, "value", BindConverter.FormatValue(formulario.Descripcion));
+        builder.AddAttribute(15, "onchange", EventCallback.Factory.CreateBinder(this, valor => formulario.Descripcion = valor, formulario.Descripcion));
         builder.SetUpdatesAttributeName("value");
         builder.CloseElement();
         builder.CloseElement();
@@ -112,8 +112,8 @@ public class PlantillaCrud : ComponentBase
         builder.AddMarkupContent(47, "<label>Encargado</label>\n                ");
         builder.OpenElement(48, "input");
         builder.AddAttribute(49, "class", "form-control");
-        builder.AddAttribute(50, "value", BindConverter.FormatValue(formulario.Encargado, (CultureInfo?)null));
-        builder.AddAttribute(51, "onchange", EventCallback.Factory.CreateBinder(this, valor => formulario.Encargado = valor, formulario.Encargado, (CultureInfo?)null));
+        builder.AddAttribute(50, "value", BindConverter.FormatValue(formulario.Encargado));
+        builder.AddAttribute(51, "onchange", EventCallback.Factory.CreateBinder(this, valor => formulario.Encargado = valor, formulario.Encargado));
         builder.SetUpdatesAttributeName("value");
         builder.CloseElement();
         builder.CloseElement();
@@ -125,8 +125,8 @@ public class PlantillaCrud : ComponentBase
         builder.OpenElement(56, "input");
         builder.AddAttribute(57, "class", "form-control");
         builder.AddAttribute(58, "placeholder", "bi bi-list-task");
-        builder.AddAttribute(59, "value", BindConverter.FormatValue(formulario.Icono, (CultureInfo?)null));
-        builder.AddAttribute(60, "onchange", EventCallback.Factory.CreateBinder(this, valor => formulario.Icono = valor, formulario.Icono, (CultureInfo?)null));
+        builder.AddAttribute(59, "value", BindConverter.FormatValue(formulario.Icono));
+        builder.AddAttribute(60, "onchange", EventCallback.Factory.CreateBinder(this, valor => formulario.Icono = valor, formulario.Icono));
         builder.SetUpdatesAttributeName("value");
         builder.CloseElement();
         builder.CloseElement();
@@ -211,8 +211,8 @@ public class PlantillaCrud : ComponentBase
         builder.OpenElement(105, "input");
         builder.AddAttribute(106, "class", "form-control w-50");
         builder.AddAttribute(107, "placeholder", "Buscar por descripción o encargado...");
-        builder.AddAttribute(108, "value", BindConverter.FormatValue(busqueda, (CultureInfo?)null));
-        builder.AddAttribute(109, "oninput", EventCallback.Factory.CreateBinder(this, valor => busqueda = valor, busqueda, (CultureInfo?)null));
+        builder.AddAttribute(108, "value", BindConverter.FormatValue(busqueda));
+        builder.AddAttribute(109, "oninput", EventCallback.Factory.CreateBinder(this, valor => busqueda = valor, busqueda));
         builder.SetUpdatesAttributeName("value");
         builder.CloseElement();
         builder.CloseElement();
