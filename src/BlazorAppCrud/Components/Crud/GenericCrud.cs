@@ -645,13 +645,10 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
             OrdenAscendente = ordenAscendente
         };
 
-        var json =
-            JsonSerializer.Serialize(config);
-
         await JS.InvokeVoidAsync(
             "localStorage.setItem",
             ClaveStorage,
-            json);
+            JsonSerializer.Serialize(config));
     }
 
     private string ObtenerAnchoColumna(string nombrePropiedad)
@@ -1549,12 +1546,9 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
                 maxAllowedSize: ArchivosPermitidos.TamanoMaximo)
             .CopyToAsync(stream);
 
-        var rutaWeb =
-            $"/{carpetaRelativa}/{nombreArchivo}";
-
         prop.SetValue(
             modelo,
-            rutaWeb);
+            $"/{carpetaRelativa}/{nombreArchivo}");
     }
 
     private void PaginaAnterior()

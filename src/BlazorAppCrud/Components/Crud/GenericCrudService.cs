@@ -84,9 +84,7 @@ namespace BlazorAppCrud.Components.Crud
                 return new List<CrudSelectOption>();
             }
 
-            var items = lista.ToList();
-
-            return items
+            return lista
                 .Select(item => new CrudSelectOption
                 {
                     Id = ObtenerId(item),

@@ -243,13 +243,11 @@ public class CrudBuilder : ComponentBase
 
     private string LimpiarRuta(string texto)
     {
-        texto = texto
+        return texto
             .Trim()
             .ToLower()
             .Replace(" ", "-")
             .Replace("/", "")
             .Replace("\\", "");
-
-        return texto;
     }
 }
