@@ -161,6 +161,13 @@ public class GenericCrudTests : PruebaBase
         await cut.Find("select.form-select").ChangeAsync("10");
         Assert.Equal("Página 1 de 1", Pagina(cut));
         Assert.Equal(7, cut.FindAll("tbody tr").Count);
+
+        await cut.Find("select.form-select").ChangeAsync("5");
+        await Pulsar(cut, "Siguiente");
+        await Pulsar(cut, "Eliminar");
+        await Pulsar(cut, "Eliminar");
+        Assert.Equal("Página 1 de 1", Pagina(cut));
+        Assert.Equal(5, cut.FindAll("tbody tr").Count);
     }
 
     [Fact]

@@ -90,5 +90,11 @@ public class PlantillaCrudTests : PruebaBase
         await Pulsar(cut, "Guardar");
         var fila = cut.FindAll("tbody tr")[0];
         Assert.Equal((foto, archivo), (fila.QuerySelector("img")!.GetAttribute("src"), fila.QuerySelector("a")!.GetAttribute("href")));
+
+        await Pulsar(cut, "Siguiente");
+        for (var i = 0; i < 3; i++)
+            await cut.FindAll("tbody tr")[0].QuerySelector(".btn-danger")!.ClickAsync(new());
+        Assert.Equal("Página 1 de 1", cut.Find("span").TextContent.Trim());
+        Assert.Equal(new[] { "Con adjuntos", "T7", "T6", "T5", "T4" }, Descripciones(cut));
     }
 }

@@ -1312,6 +1312,8 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
         await Servicio.Eliminar<TEntity>(id);
 
         await Cargar();
+
+        paginaActual = Math.Min(paginaActual, TotalPaginas);
     }
 
     private void CambiarValor(
@@ -1541,10 +1543,11 @@ public class GenericCrud<TEntity> : ComponentBase where TEntity : class, new()
         await using var stream =
             File.Create(rutaFisica);
 
-        await archivo
-            .OpenReadStream(
-                maxAllowedSize: ArchivosPermitidos.TamanoMaximo)
-            .CopyToAsync(stream);
+        await using var lectura =
+            archivo.OpenReadStream(
+                maxAllowedSize: ArchivosPermitidos.TamanoMaximo);
+
+        await lectura.CopyToAsync(stream);
 
         prop.SetValue(
             modelo,

@@ -438,6 +438,7 @@ public class PlantillaCrud : ComponentBase
         }
 
         await CargarDatos();
+        paginaActual = Math.Min(paginaActual, TotalPaginas);
     }
 
     private void PaginaAnterior()
@@ -477,7 +478,8 @@ public class PlantillaCrud : ComponentBase
         var ruta = Path.Combine(rutaDirectorio, nombreArchivo);
 
         await using var stream = new FileStream(ruta, FileMode.Create);
-        await archivo.OpenReadStream(ArchivosPermitidos.TamanoMaximo).CopyToAsync(stream); // 10 MB
+        await using var lectura = archivo.OpenReadStream(ArchivosPermitidos.TamanoMaximo); // 10 MB
+        await lectura.CopyToAsync(stream);
 
         return $"/uploads/{carpeta}/{nombreArchivo}";
     }
